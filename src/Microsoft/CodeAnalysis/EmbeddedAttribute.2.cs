@@ -1,6 +1,6 @@
 namespace Microsoft.CodeAnalysis
 {
-	internal sealed class EmbeddedAttribute : System.Attribute
+	internal sealed partial class EmbeddedAttribute : System.Attribute
 	{
 		internal static int aw(int value)
 		{

@@ -1,7 +1,7 @@
 namespace Microsoft.CodeAnalysis {
     using System;
 
-    internal sealed class EmbeddedAttribute : Attribute {
+    internal sealed partial class EmbeddedAttribute : Attribute {
         public EmbeddedAttribute() { }
 
         /// <summary>

@@ -5,7 +5,7 @@ namespace Microsoft.CodeAnalysis
     /// </summary>
     // Should only be used by compilers, not user code.
     // https://github.com/dotnet/roslyn/blob/main/docs/features/embedded-types.md#compiler-technical-details
-    internal sealed class EmbeddedAttribute : System.Attribute
+    internal sealed partial class EmbeddedAttribute : System.Attribute
     {
 
     }

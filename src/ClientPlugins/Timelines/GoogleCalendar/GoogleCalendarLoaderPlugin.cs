@@ -1,13 +1,13 @@
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
-using Finkit.ManicTime.Client.ActivityTimelines;
-using Finkit.ManicTime.Client.Views.TimelineWizard;
-using Finkit.ManicTime.Common;
-using Finkit.ManicTime.Plugins;
-using Finkit.ManicTime.Plugins.Activities;
-using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Shared.ObjectBuilding;
-using Finkit.ManicTime.Shared.Plugins;
-using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Oblatix.ManicTime.Client.ActivityTimelines;
+using Oblatix.ManicTime.Client.Views.TimelineWizard;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.ObjectBuilding;
+using Oblatix.ManicTime.Shared.Plugins;
+using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 // ReSharper disable once CheckNamespace
 namespace ClientPlugins.Timelines.GoogleCalendar
@@ -27,7 +27,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public const string TimelineTypeName = "ManicTime/GoogleCalendar";
         private const string NameTranslationKey = "ManicTime.Plugin.GoogleCalendar.Name";
 
-        public GoogleCalendarLoaderPlugin(Finkit.ManicTime.Shared.Ioc.IServiceLocator serviceLocator, ITranslator translator, ITimelineTypeRegistry timelineTypeRegistry,
+        public GoogleCalendarLoaderPlugin(Oblatix.ManicTime.Shared.Ioc.IServiceLocator serviceLocator, ITranslator translator, ITimelineTypeRegistry timelineTypeRegistry,
             ISourceTypeRegistry sourceTypeRegistry, IObjectBuilder objectBuilder, PluginContext pluginContext, IServiceRegistry serviceRegistry)
         {
             // Built once from the plugin's content directory and registered as a shared instance

@@ -104,6 +104,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             {
                 HttpClientInitializer = credential,
                 ApplicationName = Properties.Resources.t9,
+                BaseUri = Environment.GetEnvironmentVariable("CALENDAR_API_BASE_URI"),
             });
 
             return service;

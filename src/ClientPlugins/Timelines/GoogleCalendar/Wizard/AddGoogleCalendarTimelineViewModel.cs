@@ -16,6 +16,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 {
     public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWizardState>
     {
+        private const int DefaultUpdateIntervalMinutes = 60;
+
         /// <summary>
         /// A fresh key per page instance. It names the stored credential and becomes the
         /// TimelineKey of a new timeline, so later calendar requests for that timeline use the same
@@ -268,8 +270,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 if (credential == null)
                     return false;
 
-                timeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarTimelinePlugin.SourceTypeName, String.Empty);
-                timeline.SourceTypeName = GoogleCalendarTimelinePlugin.SourceTypeName;
+                timeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarLoaderPlugin.SourceTypeName, String.Empty);
+                timeline.SourceTypeName = GoogleCalendarLoaderPlugin.SourceTypeName;
                 // Calendar timelines are located by TimelineKey, so the source address stays
                 // empty.
                 timeline.SourceAddress = "";
