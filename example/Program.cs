@@ -27,8 +27,8 @@ public static class Program
         var container = LoadPlugin(contentDir);
         var timelines = args.Skip(3).Select(ids => CreateTimeline(container, ids.Split(','))).ToArray();
         CalendarServer.SignIn(contentDir, timelines.Select(t => t.TimelineKey).ToArray());
-        var firstDay = (int)(DateTime.Parse(args[1]).Ticks / TimeSpan.TicksPerDay);
-        var lastDay = (int)(DateTime.Parse(args[2]).Ticks / TimeSpan.TicksPerDay);
+        var firstDay = DayNumber(DateTime.Parse(args[1]));
+        var lastDay = DayNumber(DateTime.Parse(args[2]));
         var dayStartShift = (TimeSpan)container.GetInstance<GlobalAppSettings>().GetSnapshot().GetDayStartShift();
 
         Console.WriteLine("Day view");
@@ -99,6 +99,12 @@ public static class Program
             timelines.ToDictionary(t => (Timeline)t, t => (object)null), from, to,
             (results, error) => results.ToList().ForEach(r => callbacks.Add(((GoogleCalendarTimeline)r.Key, r.Value, error))));
         return timelines.Select(_ => callbacks.Take()).ToList();
+    }
+
+    /// <summary>The host's day number of a date: the days since 0001-01-01.</summary>
+    public static int DayNumber(DateTime date)
+    {
+        return (int)(date.Ticks / TimeSpan.TicksPerDay);
     }
 
     private static void Print(Activity activity)

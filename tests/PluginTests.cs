@@ -58,7 +58,7 @@ namespace Tests
         public void Activity_list_goes_day_by_day_newest_first()
         {
             var timeline = Host.SignedInTimeline("work", "family");
-            var firstDay = (int)(December14.Ticks / TimeSpan.TicksPerDay);
+            var firstDay = Program.DayNumber(December14);
 
             var activities = Sources.ActivityFetchers[SourceTypeName].Enumerate(timeline, firstDay, firstDay + 2, null, default);
 
