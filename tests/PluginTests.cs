@@ -3,6 +3,8 @@ using CalendarServerStub;
 using ClientPlugins.Timelines.GoogleCalendar;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Google;
+using Google.Apis.Auth.OAuth2.Responses;
+using Google.Apis.Util.Store;
 using Oblatix.ManicTime.Client.ActivityTimelines;
 using Oblatix.ManicTime.Client.Views;
 using Oblatix.ManicTime.Client.Views.TimelineWizard;
@@ -110,7 +112,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Add_timeline_page_enables_sign_in_once_its_view_is_loaded()
+        public async Task Add_timeline_page_enables_sign_in_and_shows_each_failure_once()
         {
             var page = (AddGoogleCalendarTimelineViewModel)Sources.AddTimelineViewModelFactories[SourceTypeName]();
             page.State = new TimelineEditorWizardState();
@@ -119,6 +121,34 @@ namespace Tests
             page.OnViewLoaded(false);
 
             Assert.True(page.AuthorizeCommand.CanExecute);
+
+            // This machine opens no browser, so the sign-in fails; the page must not ask again for the calendar list.
+            var errorsShown = 0;
+            var finished = new TaskCompletionSource<int>();
+            page.PropertyChanged += (_, e) =>
+            {
+                errorsShown += e.PropertyName == "ConnectionStatusErrorVisible" ? 1 : 0;
+                if (e.PropertyName == "ConnectionStatusHeaderVisible")
+                    finished.TrySetResult(errorsShown);
+            };
+            page.AuthorizeCommand.Execute(null);
+            Assert.Equal(1, await finished.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.False(page.ConnectionSuccessful);
+
+            // An edited timeline whose stored sign-in the server no longer accepts shows the failed calendar list.
+            var edited = Host.SignedInTimeline("work");
+            await new FileDataStore(Host.ContentDir, true).StoreAsync(edited.TimelineKey, new TokenResponse { AccessToken = "revoked", ExpiresInSeconds = 3600, IssuedUtc = DateTime.UtcNow });
+            var editPage = (AddGoogleCalendarTimelineViewModel)Sources.AddTimelineViewModelFactories[SourceTypeName]();
+            editPage.State = new TimelineEditorWizardState { EditedTimeline = edited };
+            var failed = new TaskCompletionSource();
+            editPage.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == "ConnectionStatusErrorVisible")
+                    failed.TrySetResult();
+            };
+            editPage.OnViewLoaded(false);
+            await failed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(HttpStatusCode.Unauthorized, Assert.IsType<GoogleApiException>(editPage.Error).HttpStatusCode);
         }
     }
 }

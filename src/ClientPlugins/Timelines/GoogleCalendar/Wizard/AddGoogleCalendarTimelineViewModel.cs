@@ -169,7 +169,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
                 // Existing timelines skip authorization and load their calendars straight away
                 // with their stored key.
-                await WaitForGoogleCalendarList();
+                try
+                {
+                    await WaitForGoogleCalendarList();
+                }
+                catch (Exception ex)
+                {
+                    Error = ex;
+                }
             }
 
             // Authorization applies only to new timelines, because an edited timeline keeps the
@@ -208,7 +215,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
             try
             {
-                await WaitForGoogleCalendarList();
+                // Without a credential the list would authorize again and reopen the sign-in.
+                if (credential != null)
+                    await WaitForGoogleCalendarList();
             }
             catch (Exception ex)
             {
@@ -284,9 +293,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             timeline.DisplayName = !String.IsNullOrEmpty(Title) ? Title : Translation.Current[TranslationKeys.Timeline_DefaultTitle];
             timeline.UpdateInterval = TimeSpan.FromMinutes(DefaultUpdateIntervalMinutes);
 
-            var selectedCalendars = CalendarList.Where(u => u.IsChecked).ToArray();
-            // At least one calendar must be checked. Otherwise the error is shown and the page
-            // stays open.
+            var selectedCalendars = (CalendarList ?? new GoogleCalendarListItem[0]).Where(u => u.IsChecked).ToArray();
+            // At least one calendar must be checked, and none is when the list failed to load.
+            // Otherwise the error is shown and the page stays open.
             if (!selectedCalendars.Any())
             {
                 Error = new ArgumentException(Translation.Current[TranslationKeys.Settings_Empty]);
