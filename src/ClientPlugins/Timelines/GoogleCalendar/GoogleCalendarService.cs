@@ -71,14 +71,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 await this.FillCalendarColorsAsync(timelineKey);
             }
 
-            var calendarService = await this.GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
+            using var calendarService = await this.GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
 
             return await GoogleApiService.GetCalendarEventsAsync(calendarService, from, to, calendarIds, this.CalendarColors).ConfigureAwait(false);
         }
 
         public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
         {
-            var calendarService = await this.GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
+            using var calendarService = await this.GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
 
             var result = await GoogleApiService.GetCalendarListAsync(calendarService);
 
@@ -87,7 +87,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
         async Task FillCalendarColorsAsync(string timelineKey)
         {
-            var calendarService = await this.GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
+            using var calendarService = await this.GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
 
             this.CalendarColors = await GoogleApiService.GetColorsAsync(calendarService);
         }
