@@ -39,16 +39,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 .ToArray();
 
             // One group is created per calendar and shared by all of that calendar's activities.
-            IEnumerable<Activity> CreateActivities(CalendarEventGroup x)
+            IEnumerable<Activity> CreateActivities(CalendarEventGroup eventGroup)
             {
                 // The day-start shift is read once per calendar, so every event in it is filtered
                 // with the same setting.
                 var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
 
                 var group = createGroup();
-                group.DisplayName = group.DisplayKey = x.Title;
-                group.SourceId = x.Id;
-                group.Color = x.Color;
+                group.DisplayName = group.DisplayKey = eventGroup.Title;
+                group.SourceId = eventGroup.Id;
+                group.Color = eventGroup.Color;
 
                 // All-day events always pass; a timed event passes only if it lies wholly inside
                 // the period after day-start shifting, so events crossing a boundary are dropped.
@@ -58,12 +58,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                         return true;
 
                     var start = calendarEvent.StartTime;
-                    var from2 = from.AsStartDate(dayStartShift);
-                    if (from2 > start.DateTime.FromUnshiftedDateTime()) return false;
+                    var fromDate = from.AsStartDate(dayStartShift);
+                    if (fromDate > start.DateTime.FromUnshiftedDateTime()) return false;
 
                     var end = calendarEvent.EndTime;
-                    var to2 = to.AsStartDate(dayStartShift);
-                    if (to2 < end.DateTime.FromUnshiftedDateTime()) return false;
+                    var toDate = to.AsStartDate(dayStartShift);
+                    if (toDate < end.DateTime.FromUnshiftedDateTime()) return false;
 
                     return true;
                 }
@@ -105,7 +105,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 }
 
                 // Lazy; the sequence is evaluated only when GetEvents calls ToArray.
-                return x.CalendarEvents.Where(IsInInterval).Select(CreateActivity);
+                return eventGroup.CalendarEvents.Where(IsInInterval).Select(CreateActivity);
             }
         }
     }
