@@ -52,9 +52,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 // Tokens are read from and written to the file store under timelineKey, so each
                 // timeline keeps its own sign-in and the browser prompt appears only when no
                 // stored token exists for that key.
-                var credentials = await GoogleWebAuthorizationBroker.AuthorizeAsync(secrets, scopes, timelineKey, cancellationToken, store).ConfigureAwait(false);
-
-                return credentials;
+                return await GoogleWebAuthorizationBroker.AuthorizeAsync(secrets, scopes, timelineKey, cancellationToken, store).ConfigureAwait(false);
             }
             catch (ArgumentException)
             {
@@ -100,14 +98,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
 
-            CalendarService service = new CalendarService(new BaseClientService.Initializer()
+            return new CalendarService(new BaseClientService.Initializer()
             {
                 HttpClientInitializer = credential,
                 ApplicationName = Properties.Resources.t9,
                 BaseUri = Environment.GetEnvironmentVariable("CALENDAR_API_BASE_URI"),
             });
-
-            return service;
         }
 
         /// <summary>
@@ -123,7 +119,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
         private GoogleCalendarListItem ConvertToListItem(CalendarListEntry entry)
         {
-            var listItem = new GoogleCalendarListItem
+            return new GoogleCalendarListItem
             {
                 IsChecked = false,
                 Summary = entry.Summary,
@@ -131,8 +127,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 Description = entry.Description,
                 BackgroundColor = new System.Windows.Media.SolidColorBrush(this.ConvertColor(ColorHelper.ToArgb(entry.BackgroundColor)))
             };
-
-            return listItem;
         }
     }
 }
